@@ -233,7 +233,7 @@ public class BlocksManager : MonoBehaviour {
 						
 						Vector3 grabPos;
 						if (rayCastReturned
-							&& ((cameraManager.Mode == CameraMode.Orbital
+							&& ((cameraManager.Mode == CameraMode.Track
 							     && hit.distance <= grabDistance)
 							    || cameraManager.Mode == CameraMode.Quake))
 						{
@@ -830,7 +830,7 @@ public class BlocksManager : MonoBehaviour {
         paused = pause;
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("Aggregate")) {
 			if (go.GetComponent<Rigidbody>())
-			    ((go.GetComponent("Rigidbody") as Rigidbody).useGravity = !pause);
+			    (go.GetComponent("Rigidbody") as Rigidbody).useGravity = !pause;
 		}
 		foreach (GameObject go in GameObject.FindGameObjectsWithTag("Non-aggregable")) {
 			(go.GetComponent("Block") as Block).SetPause(pause);
