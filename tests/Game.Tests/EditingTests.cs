@@ -55,10 +55,7 @@ public class EditingTests {
 	public void AWheelOnACubeIsJointedFreeToSpinAndTheJointIsRebuiltWhenACubeJoinsThatBody()
 	{
 		Scene s = new Scene().Edit();
-		Block cube = s.TapGround(0, -2);
-		s.Choose("wheel");
-		s.Click(new Vector3(0, -1, -2.5f));
-		Block wheel = s.At(0, -1, -3);
+		Block wheel = s.CubeWithWheelInFront(), cube = s.At(0, -1, -2);
 		Assert.Equal(new[] {Scene.Body(cube)}, Scene.Joints(wheel));
 		Assert.Equal(ConfigurableJointMotion.Free, wheel.GetComponent<ConfigurableJoint>().angularYMotion);
 		Assert.Equal(ConfigurableJointMotion.Locked, wheel.GetComponent<ConfigurableJoint>().angularXMotion);
@@ -76,9 +73,7 @@ public class EditingTests {
 	public void PlacementIsRefusedOnATakenCellAndUnderTheGround()
 	{
 		Scene s = new Scene().Edit();
-		s.TapGround(0, -2);
-		s.Choose("wheel");
-		s.Click(new Vector3(0, -1, -2.5f));
+		s.CubeWithWheelInFront();
 		// The ground just before the wheel is the cell the wheel takes.
 		s.Choose("cube");
 		s.TapGround(0, -3.3f);
@@ -112,10 +107,7 @@ public class EditingTests {
 	public void RotatingFlipsAWheelsDriveWithItsScaleAndTurnsAReactorKeepingItsJoints()
 	{
 		Scene s = new Scene().Edit();
-		Block cube = s.TapGround(0, -2);
-		s.Choose("wheel");
-		s.Click(new Vector3(0, -1, -2.5f));
-		Block wheel = s.At(0, -1, -3);
+		Block wheel = s.CubeWithWheelInFront(), cube = s.At(0, -1, -2);
 		Assert.Equal(-40f, wheel.memoryRelativeTorque.y);
 		Assert.Equal(1.75f, wheel.transform.localScale.z);
 		s.Enter("key Alpha2");

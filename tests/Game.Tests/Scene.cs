@@ -75,6 +75,15 @@ public class Scene {
 		return At(x, -1, z);
 	}
 	
+	/// <summary>A cube on the ground cell (0, -2) and a wheel on its front face, at (0, -1, -3).</summary>
+	public Block CubeWithWheelInFront()
+	{
+		TapGround(0, -2);
+		Choose("wheel");
+		Click(new Vector3(0, -1, -2.5f));
+		return At(0, -1, -3);
+	}
+	
 	/// <summary>Picks a kind of block from the list that slot 0 opens.</summary>
 	public void Choose(string kind)
 	{
