@@ -771,6 +771,7 @@ public class BlocksManager : MonoBehaviour {
 			foreach (Block b in copyOfNeighbors)
 				if (b.blockType == BlockType.Base || b.blockType == BlockType.DemiCube)
 					tryToReconnect(b);
+			bufferBodiesJointedFromMe.Clear();
 		}
 		else if (block)
 		{	

@@ -92,8 +92,8 @@ public class CameraManagement : MonoBehaviour
 			                       	 * zoomSpeed * Time.smoothDeltaTime, 
 				                      Time.smoothDeltaTime * followSpeed);
 				// While adjusting, zooming stops being pulled toward targetDistance once distance
-				// comes within 0.02 above it.
-				if(distance <= targetDistance + .02f)
+				// comes within 0.02 of it, from either side.
+				if(Mathf.Abs(distance - targetDistance) <= .02f)
 					adjustingDistance = false;
 			}
 			else

@@ -240,8 +240,9 @@ public class GUIManager : MonoBehaviour
 			return;
 		}
 		// titleTimer counts down from 2.0 (set when a gallery item is picked) and drives the
-		// fade-in and slide-up of the editing UI. It can end slightly below zero.
-		if (titleTimer > 0.0f)
+		// fade-in and slide-up of the editing UI; OnGUI runs for each GUI event, so it counts
+		// down only on the frame's repaint. It can end slightly below zero.
+		if (titleTimer > 0.0f && Event.current.type == EventType.Repaint)
 		{
 			titleTimer -= Time.deltaTime;
 		}
@@ -334,8 +335,8 @@ public class GUIManager : MonoBehaviour
 	{
 		// smoothFactor grows from 0 to 1 in about 0.67 s and scales the revealed buttons. It is
 		// shared with the colour and menu panels, and setting it to 0 restarts the grow animation
-		// for whichever panel opens.
-		if (smoothFactor < 1.0f)
+		// for whichever panel opens; only the open panel grows it, once a repaint.
+		if (smoothFactor < 1.0f && deploy == Deploy.Components && Event.current.type == EventType.Repaint)
 		{
 			smoothFactor += Time.deltaTime * 1.5f;
 		}
@@ -608,7 +609,7 @@ public class GUIManager : MonoBehaviour
 	
 	void manageGUIColors()
 	{
-		if (smoothFactor < 1.0f)
+		if (smoothFactor < 1.0f && deploy == Deploy.Colors && Event.current.type == EventType.Repaint)
 		{
 			smoothFactor += Time.deltaTime * 1.5f;
 		}
@@ -745,7 +746,7 @@ public class GUIManager : MonoBehaviour
 	
 	void manageGUIMenu()
 	{
-		if (smoothFactor < 1.0f)
+		if (smoothFactor < 1.0f && deploy == Deploy.Menu && Event.current.type == EventType.Repaint)
 		{
 			smoothFactor += Time.deltaTime * 1.5f;
 		}

@@ -60,6 +60,15 @@ namespace UnityEngine
 		public GUIContent(string text) { this.text = text; }
 	}
 
+	public enum EventType { Repaint }
+
+	/// <summary>The GUI event OnGUI is called for: the stand-in calls OnGUI once a frame, to repaint.</summary>
+	public class Event
+	{
+		public static readonly Event current = new Event();
+		public EventType type = EventType.Repaint;
+	}
+
 	/// <summary>
 	/// Controls record what they draw in drawn; a control answers the frame's left click when it
 	/// lies in its rect, and the first control to answer uses the click up.

@@ -154,6 +154,7 @@ namespace UnityEngine
 		public const float Rad2Deg = 180f / (float)Math.PI;
 
 		public static float Round(float f) { return (float)Math.Round(f); }
+		public static float Abs(float f) { return Math.Abs(f); }
 		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static float Clamp(float value, float min, float max) { return Math.Min(Math.Max(value, min), max); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }

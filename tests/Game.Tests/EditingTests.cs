@@ -218,4 +218,24 @@ public class EditingTests {
 		Assert.Equal(new[] {Scene.Body(top)}, Scene.Joints(wheel));
 		Assert.NotSame(Scene.Body(bottom), Scene.Body(top));
 	}
+	
+	[Fact]
+	public void ASecondDeleteJointsNothingThatAnEarlierDeleteRejointed()
+	{
+		Scene s = new Scene().Edit();
+		Block wheel = s.CubeWithWheelInFront(), cube = s.At(0, -1, -2);
+		s.Choose("cube");
+		// A cube on the wheel's front is a body of its own, jointed to the wheel.
+		s.Click(new Vector3(0, -1, -3.125f));
+		Block front = s.At(0, -1, -4);
+		s.Click(new Vector3(0, -0.5f, -4));
+		s.Enter("key Delete");
+		Assert.Equal(new[] {wheel.rigidbody}, Scene.Joints(front));
+		
+		s.Click(new Vector3(0, -0.5f, -2));
+		s.Click(new Vector3(0, -0.5f, -2));
+		s.Enter("key Delete");
+		Assert.Empty(Scene.Joints(cube));
+		Assert.Equal(new[] {Scene.Body(cube)}, Scene.Joints(wheel));
+	}
 }
