@@ -287,12 +287,12 @@ public class BlocksManager : MonoBehaviour {
 														j.connectedBody = null;
 													}
 													
-													foreach (Block Block in blockReactor.neighbors) {
-														Joint[] jointsOfAgg = Block.gameObject.GetComponents<Joint>();
+													foreach (Block neighbor in blockReactor.neighbors) {
+														Joint[] jointsOfAgg = neighbor.gameObject.GetComponents<Joint>();
 														
-														if (Block.blockType == BlockType.Base
-														    || Block.blockType == BlockType.DemiCube)
-															jointsOfAgg = Block.transform.parent.GetComponents<Joint>();
+														if (neighbor.blockType == BlockType.Base
+														    || neighbor.blockType == BlockType.DemiCube)
+															jointsOfAgg = neighbor.transform.parent.GetComponents<Joint>();
 														
 														foreach (Joint j in jointsOfAgg)
 															if (j.connectedBody == blockReactor.rigidbody)
@@ -537,20 +537,20 @@ public class BlocksManager : MonoBehaviour {
 		
 		while (pendingBlocks.Count > 0)
 		{
-			Block Block = pendingBlocks.Dequeue();
-			analizedBlocks.Add(Block);
+			Block current = pendingBlocks.Dequeue();
+			analizedBlocks.Add(current);
 			
-			if (Block.transform.parent == null)
+			if (current.transform.parent == null)
 			{
-				if (Block.tag == "Aggregable")
+				if (current.tag == "Aggregable")
 				{
 				    if (newAggregate)
 				    {
-				        newAggregate = UpdateBlockSet(Block.transform, newAggregate.transform);
+				        newAggregate = UpdateBlockSet(current.transform, newAggregate.transform);
 				    }
 				    else
 			        {
-				        newAggregate = UpdateBlockSet(Block.transform, null); // creates aggregate
+				        newAggregate = UpdateBlockSet(current.transform, null); // creates aggregate
 				        updateMe.Add(newAggregate);
 			
 						bodiesToConnectFrom[newAggregate] = new List<Rigidbody>();
@@ -561,7 +561,7 @@ public class BlocksManager : MonoBehaviour {
 				}
 				else
 				{
-					ConfigurableJoint connectedTo = Block.GetComponent<ConfigurableJoint>();
+					ConfigurableJoint connectedTo = current.GetComponent<ConfigurableJoint>();
 					
 					// create joints for both situations: while disconnected and while in aggregate set
 					if (connectedTo != null && connectedTo.connectedBody == null)
@@ -588,15 +588,15 @@ public class BlocksManager : MonoBehaviour {
 					
 					// bufferBodiesJointedFromMe holds bodies the deleted block's aggregate was
 					// jointed to, so those joints are queued again from the new aggregate.
-					if (bufferBodiesJointedFromMe.Contains(Block.rigidbody))
+					if (bufferBodiesJointedFromMe.Contains(current.rigidbody))
 					{
-						bodiesToConnectTo[newAggregate].Add(Block.rigidbody);
+						bodiesToConnectTo[newAggregate].Add(current.rigidbody);
 						jointsToCreateTo[newAggregate].Add(BlockType.Base);	
 					}
 				}
 			}
 			
-			foreach(Block p in Block.neighbors)
+			foreach(Block p in current.neighbors)
 				if(!analizedBlocks.Contains(p) && !pendingBlocks.Contains(p)) 
 					pendingBlocks.Enqueue(p);
 				
@@ -629,19 +629,19 @@ public class BlocksManager : MonoBehaviour {
 		Transform rootAggregate = null;
 		
 		// For each neighbor...
-		foreach (Block Block in block.neighbors)
+		foreach (Block neighbor in block.neighbors)
 		{
 			// But only if the neighbor has an aggregate
-			if (Block.blockType == BlockType.Base ||
-				Block.blockType == BlockType.DemiCube)
+			if (neighbor.blockType == BlockType.Base ||
+				neighbor.blockType == BlockType.DemiCube)
 			{
 				// First, choose which will be the root aggregate
 				if (rootAggregate)
 				{
 					// if this neighbor doesn't share the root aggregate (i.e. it is in an intermediate aggregate)
-					if (rootAggregate != Block.transform.parent)
+					if (rootAggregate != neighbor.transform.parent)
 					{
-						Transform thisAggregate = Block.transform.parent;
+						Transform thisAggregate = neighbor.transform.parent;
 						
 						// But only if this aggregate has not been added/deleted
 						if (!aggregatesConnected.Contains(thisAggregate))
@@ -670,7 +670,7 @@ public class BlocksManager : MonoBehaviour {
 					// The first aggregated neighbour's parent becomes the root; when no neighbour
 					// is aggregated, rootAggregate stays null and UpdateBlockSet creates a fresh
 					// aggregate.
-					rootAggregate = Block.transform.parent;
+					rootAggregate = neighbor.transform.parent;
 					if (!aggregatesConnected.Contains(rootAggregate))
 					{
 						jointsFromMe.AddRange(rootAggregate.GetComponent<Aggregate>().GetJointsToMe());
