@@ -277,17 +277,17 @@ public class BlocksManager : MonoBehaviour {
 													Select(hit.collider.GetComponent<Block>());
 													break;
 												case BlockType.Reactor:
-													Block blockReactor = hit.collider.GetComponent("Block") as Block;
+													Block reactor = hit.collider.GetComponent("Block") as Block;
 													
 													// store and reset joints that depend on block
 													List<Joint> deps = new List<Joint> ();
 													List<Rigidbody> rdeps = new List<Rigidbody> ();
-													foreach (Joint j in blockReactor.GetComponents<Joint>()) {
+													foreach (Joint j in reactor.GetComponents<Joint>()) {
 														rdeps.Add(j.connectedBody);
 														j.connectedBody = null;
 													}
 													
-													foreach (Block neighbor in blockReactor.neighbors) {
+													foreach (Block neighbor in reactor.neighbors) {
 														Joint[] jointsOfAgg = neighbor.gameObject.GetComponents<Joint>();
 														
 														if (neighbor.blockType == BlockType.Base
@@ -295,7 +295,7 @@ public class BlocksManager : MonoBehaviour {
 															jointsOfAgg = neighbor.transform.parent.GetComponents<Joint>();
 														
 														foreach (Joint j in jointsOfAgg)
-															if (j.connectedBody == blockReactor.rigidbody)
+															if (j.connectedBody == reactor.rigidbody)
 														{
 															deps.Add(j);
 															j.connectedBody = null;
@@ -303,8 +303,8 @@ public class BlocksManager : MonoBehaviour {
 													}
 													
 													// rotate block														
-													blockReactor.transform.Rotate(blockReactor.GetReactorRotationVector());
-													blockReactor.GetComponent<Block>().InitialRotation 
+													reactor.transform.Rotate(reactor.GetReactorRotationVector());
+													reactor.GetComponent<Block>().InitialRotation 
 														= hit.collider.transform.rotation;
 													
 													// update dependencies
@@ -313,11 +313,11 @@ public class BlocksManager : MonoBehaviour {
 													// stored above, which relies on GetComponents
 													// returning the reactor's joints in an unchanged
 													// order.
-													foreach (Joint j in blockReactor.GetComponents<Joint>())
+													foreach (Joint j in reactor.GetComponents<Joint>())
 														j.connectedBody = rdeps[rdepIdx++];
 													
 													foreach (Joint j in deps)
-														j.connectedBody = blockReactor.rigidbody;
+														j.connectedBody = reactor.rigidbody;
 													
 													break;
 												case BlockType.Wheel:
