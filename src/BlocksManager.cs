@@ -947,13 +947,13 @@ public class BlocksManager : MonoBehaviour {
 			return null;
 		
 		GameObject block = PlaceBlock(position, direction);
-		Block blockBElement = block.GetComponent<Block>();
+		Block newBlock = block.GetComponent<Block>();
 		
-		UpdateNeighbors(blockBElement);
+		UpdateNeighbors(newBlock);
 		if (candidateNeighbor)
 			UpdateNeighbors(candidateNeighbor);
 		
-		switch (blockBElement.blockType) {
+		switch (newBlock.blockType) {
 			case BlockType.DemiCube:
 			case BlockType.Base:
 				// A cube attached to a wheel or reactor is not merged, since those are separate
@@ -966,7 +966,7 @@ public class BlocksManager : MonoBehaviour {
 				}
 				
 				if (hitOk)
-					AggregateMe(blockBElement);
+					AggregateMe(newBlock);
 				else {
 					
 					Block collidingBlock = hit.collider.GetComponent("Block") as Block;
@@ -988,7 +988,7 @@ public class BlocksManager : MonoBehaviour {
 					}
 				}
 				
-				GameObject currentAggregate = blockBElement.transform.parent.gameObject;
+				GameObject currentAggregate = newBlock.transform.parent.gameObject;
 				
 				if (!updateMe.Contains(currentAggregate)) {
 					updateMe.Add(currentAggregate);
@@ -999,7 +999,7 @@ public class BlocksManager : MonoBehaviour {
 				
 				// Joints from this aggregate to neighbouring reactors are queued to be rebuilt
 				// once the aggregate's body exists.
-				foreach(Block b in blockBElement.neighbors) {
+				foreach(Block b in newBlock.neighbors) {
 					if (b.blockType == BlockType.Reactor) {
 						bodiesToConnectTo[currentAggregate].Add(b.rigidbody);
 						jointsToCreateTo[currentAggregate].Add(BlockType.Reactor);
@@ -1013,7 +1013,7 @@ public class BlocksManager : MonoBehaviour {
 			case BlockType.Reactor:
 				List<Transform> neighboringAggregates = new List<Transform>();
 				
-				foreach(Block b in blockBElement.neighbors) {
+				foreach(Block b in newBlock.neighbors) {
 					if (b.tag == "Aggregable") {
 						neighboringAggregates.Add(b.transform.parent);
 						createJoint(b.transform.parent.rigidbody,block.rigidbody,BlockType.Reactor);
@@ -1086,20 +1086,20 @@ public class BlocksManager : MonoBehaviour {
 		// type-specific rotation is applied.
 		GameObject block = (GameObject) Instantiate(currentBlock, position, Quaternion.LookRotation(Round(direction)));
 		
-		Block blockBElement = block.GetComponent("Block") as Block;
-		blockBElement.BlockId = NextBlockId;
+		Block newBlock = block.GetComponent("Block") as Block;
+		newBlock.BlockId = NextBlockId;
 		
 		// set color
 		block.GetComponent<Block>().ColorIndex = currentColorIndex;
 		
 		if(GUIManager.isTransparentColor(currentColorIndex)) {
-			foreach (Renderer r in blockBElement.GetComponentsInChildren<Renderer>()) {
+			foreach (Renderer r in newBlock.GetComponentsInChildren<Renderer>()) {
 				if(r.material.shader == shaderDiffuse)
 					r.material.shader = shaderTransparentDiffuse;
 			}
 		}
 		
-		switch (blockBElement.blockType)
+		switch (newBlock.blockType)
 		{
 		case BlockType.Wheel:
 			// The wheel prefab's axle is its local Y axis; the two 90 degree turns lay that axis
@@ -1135,15 +1135,15 @@ public class BlocksManager : MonoBehaviour {
 			break;
 		}
 		
-		blockBElement.InitialPosition = position;
-		blockBElement.InitialRotation = block.transform.rotation;
+		newBlock.InitialPosition = position;
+		newBlock.InitialRotation = block.transform.rotation;
 		
 		// The dictionary key must be built with Round, exactly like every lookup in this class, or
 		// GetSelectedBlock, UpdateNeighbors and DeleteBlock would miss blocks whose float
 		// positions drift slightly.
-		toyBlocks[Round(position)] = blockBElement;
+		toyBlocks[Round(position)] = newBlock;
 		
-		blockBElement.makeAppear();
+		newBlock.makeAppear();
 		
 		return block;
 	}
