@@ -1040,39 +1040,39 @@ public class BlocksManager : MonoBehaviour {
 		switch (type)
 		{
 			case BlockType.Wheel:
-				ConfigurableJoint joint = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
-				joint.connectedBody = to;
+				ConfigurableJoint wheelJoint = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
+				wheelJoint.connectedBody = to;
 
-				joint.xMotion		= ConfigurableJointMotion.Locked;
-				joint.yMotion		= ConfigurableJointMotion.Locked;
-				joint.zMotion		= ConfigurableJointMotion.Locked;
-				joint.angularXMotion= ConfigurableJointMotion.Locked;
-				joint.angularYMotion= ConfigurableJointMotion.Free  ;
-				joint.angularZMotion= ConfigurableJointMotion.Locked;
+				wheelJoint.xMotion		= ConfigurableJointMotion.Locked;
+				wheelJoint.yMotion		= ConfigurableJointMotion.Locked;
+				wheelJoint.zMotion		= ConfigurableJointMotion.Locked;
+				wheelJoint.angularXMotion= ConfigurableJointMotion.Locked;
+				wheelJoint.angularYMotion= ConfigurableJointMotion.Free  ;
+				wheelJoint.angularZMotion= ConfigurableJointMotion.Locked;
 				break;
 			
 			case BlockType.Reactor:
-				ConfigurableJoint joint2 = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
-				joint2.connectedBody = to;
+				ConfigurableJoint reactorJoint = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
+				reactorJoint.connectedBody = to;
 
-				joint2.xMotion		= ConfigurableJointMotion.Locked;
-				joint2.yMotion		= ConfigurableJointMotion.Locked;
-				joint2.zMotion		= ConfigurableJointMotion.Locked;
-				joint2.angularXMotion= ConfigurableJointMotion.Locked;
-				joint2.angularYMotion= ConfigurableJointMotion.Locked;
-				joint2.angularZMotion= ConfigurableJointMotion.Locked;
+				reactorJoint.xMotion		= ConfigurableJointMotion.Locked;
+				reactorJoint.yMotion		= ConfigurableJointMotion.Locked;
+				reactorJoint.zMotion		= ConfigurableJointMotion.Locked;
+				reactorJoint.angularXMotion= ConfigurableJointMotion.Locked;
+				reactorJoint.angularYMotion= ConfigurableJointMotion.Locked;
+				reactorJoint.angularZMotion= ConfigurableJointMotion.Locked;
 				break;
 			
 			case BlockType.Base:
-				ConfigurableJoint joint3 = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
-				joint3.connectedBody = to;
+				ConfigurableJoint baseJoint = from.gameObject.AddComponent("ConfigurableJoint") as ConfigurableJoint;
+				baseJoint.connectedBody = to;
 
-				joint3.xMotion		= ConfigurableJointMotion.Locked;
-				joint3.yMotion		= ConfigurableJointMotion.Locked;
-				joint3.zMotion		= ConfigurableJointMotion.Locked;
-				joint3.angularXMotion= ConfigurableJointMotion.Locked;
-				joint3.angularYMotion= ConfigurableJointMotion.Locked;
-				joint3.angularZMotion= ConfigurableJointMotion.Locked;
+				baseJoint.xMotion		= ConfigurableJointMotion.Locked;
+				baseJoint.yMotion		= ConfigurableJointMotion.Locked;
+				baseJoint.zMotion		= ConfigurableJointMotion.Locked;
+				baseJoint.angularXMotion= ConfigurableJointMotion.Locked;
+				baseJoint.angularYMotion= ConfigurableJointMotion.Locked;
+				baseJoint.angularZMotion= ConfigurableJointMotion.Locked;
 				break;
 		}
 	}
