@@ -47,7 +47,7 @@ public class BlocksManager : MonoBehaviour {
 	private int nextBlockId;
 
 	// joint dependencies
-	private List<UnityEngine.GameObject>     updateMe;
+	private List<GameObject>     updateMe;
 	
 	private float interactionDelay = 0.25f;
 	private bool interactionOn = true;
@@ -110,7 +110,7 @@ public class BlocksManager : MonoBehaviour {
 		
 		toyBlocks = new Dictionary<Vector3, Block>();
 
-        updateMe = new List<UnityEngine.GameObject>();
+        updateMe = new List<GameObject>();
 		
 		bodiesToConnectFrom	= new Dictionary<GameObject,List<Rigidbody>>();
 		bodiesToConnectTo	= new Dictionary<GameObject,List<Rigidbody>>();
@@ -148,7 +148,7 @@ public class BlocksManager : MonoBehaviour {
 					// Aggregate mass equals its number of child blocks, so each block weighs 1; a
 					// rebuilt aggregate always starts without gravity, which SetPause turns on
 					// later.
-					update.rigidbody.mass = (float) update.transform.childCount;
+					update.rigidbody.mass = update.transform.childCount;
 					update.rigidbody.collisionDetectionMode = CollisionDetectionMode.Continuous;
 				}
 				
@@ -1170,8 +1170,7 @@ public class BlocksManager : MonoBehaviour {
 			UpdateNeighbors(entry.Value);
 		}
 		
-		GameObject[] p2c = GameObject.FindGameObjectsWithTag("Aggregable");
-		foreach (GameObject go in p2c) {
+		foreach (GameObject go in GameObject.FindGameObjectsWithTag("Aggregable")) {
 			tryToReconnect(go.GetComponent<Block>());
 		}
 	}
@@ -1189,8 +1188,7 @@ public class BlocksManager : MonoBehaviour {
 	/// again for the same pair adds duplicate entries unless neighbors rejects them.
 	/// </summary>
 	private void UpdateNeighbors(Block b) {
-		Vector3[] debugMountPoints = b.GetMountPoints();
-		foreach(Vector3 v in debugMountPoints) {
+		foreach(Vector3 v in b.GetMountPoints()) {
 			if(toyBlocks.ContainsKey(Round(v))) {
 				b.neighbors.Add(toyBlocks[Round(v)]);
 				toyBlocks[Round(v)].neighbors.Add(b);
