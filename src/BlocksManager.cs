@@ -1212,7 +1212,7 @@ public class BlocksManager : MonoBehaviour {
 	{
 		Block firstBlock = GetSelectedBlock(); // newest block
 		
-		List<Transform> PublicBlocksInSet = new List<Transform>();
+		List<Transform> blocksInSet = new List<Transform>();
 		
 		Queue<Transform> q  = new Queue<Transform>();
 		
@@ -1220,10 +1220,10 @@ public class BlocksManager : MonoBehaviour {
 		while (q.Count > 0)
 		{
 			Transform b = q.Dequeue();
-			PublicBlocksInSet.Add(b);
+			blocksInSet.Add(b);
 			
 			foreach(Block n in b.GetComponent<Block>().neighbors) {
-				if(!PublicBlocksInSet.Contains(n.transform) && !q.Contains(n.transform)) {
+				if(!blocksInSet.Contains(n.transform) && !q.Contains(n.transform)) {
 					q.Enqueue(n.transform);
 				}
 			}
@@ -1232,7 +1232,7 @@ public class BlocksManager : MonoBehaviour {
 		Vector3 maxPoint, minPoint;
 		maxPoint = minPoint = selector.position;
 		
-		foreach(Transform b in PublicBlocksInSet)
+		foreach(Transform b in blocksInSet)
 		{
 			maxPoint.x = (b.position.x > maxPoint.x) ? b.position.x : maxPoint.x;
 			maxPoint.y = (b.position.y > maxPoint.y) ? b.position.y : maxPoint.y;
